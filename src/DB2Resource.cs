@@ -86,7 +86,7 @@ namespace CommonToolsRegistryComponent
 
 		private string GetRegistryValue( string subKey, string keyName )
 		{
-			RegistryKey localMachine = Registry.LocalMachine;
+			RegistryKey localMachine = Microsoft.Win32.Registry.LocalMachine;
 			RegistryKey rkey = null;
 			string strKey = null;
 

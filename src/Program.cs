@@ -572,9 +572,9 @@ namespace CommonToolsRegistryComponent
         }
 
         /// <summary>
-        /// Deletes values line by line. A key is deleted only when the next "[...]" header is
-        /// reached, so the values under a key are removed before the key itself. An exception on
-        /// one line is logged and the walk continues.
+        /// Deletes values line by line. A key is deleted when the next "[...]" header is reached,
+        /// and the last key once the walk ends, so the values under a key are removed before the
+        /// key itself. An exception on one line is logged and the walk continues.
         /// </summary>
         static bool removeRegistryEntries(String[] lines, String VSVersion)
         {
@@ -642,6 +642,14 @@ namespace CommonToolsRegistryComponent
                     Console.Error.WriteLine(ex.Message);
                     returnValue = true;
                 }
+            }
+
+            if (topKey != null)
+            {
+                String keyToDelete = topKey.ToString();
+                topKey.Close();
+                writeLineLog("Deleting key " + keyToDelete);
+                Registry.deleteKey(keyToDelete);
             }
 
             writeLineLog("finished removing registry entries for Visual Studio version " + VSVersion);

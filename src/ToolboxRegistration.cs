@@ -151,9 +151,11 @@ namespace CommonToolsRegistryComponent
                 _dte.ExecuteCommand("View.PropertiesWindow", string.Empty);
                 Program.writeLineLog("executed View.PropertiesWindow");
 
-                // The list is empty, so Register adds nothing and Unregister deletes nothing until
-                // it is filled.
-                _comps = new CompInfo[] { };
+                // The provider's designer components, which Register adds and Unregister deletes.
+                _comps = new CompInfo[] {
+                    new CompInfo("DB2Connection", "IBM.Data.DB2.DB2Connection"),
+                    new CompInfo("DB2Command", "IBM.Data.DB2.DB2Command"),
+                    new CompInfo("DB2DataAdapter", "IBM.Data.DB2.DB2DataAdapter") };
 
             }
             catch (Exception e)
@@ -208,7 +210,7 @@ namespace CommonToolsRegistryComponent
                     {
                         Program.writeLineLog("UnauthorizedAccessException deleting directory " + tempSolutionDirectory);
                         Program.writeLineLog(uae.Message);
-                        Thread.Sleep(100);
+                        System.Threading.Thread.Sleep(100);
                         Program.writeLineLog("Retrying");
                         continue; //retry
                     }
