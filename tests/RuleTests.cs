@@ -12,6 +12,8 @@ namespace CommonToolReg.Tests
     /// <summary>The error paths and rules that the jobs rest on.</summary>
     public class RuleTests
     {
+        const string TestKeys = @"HKEY_CURRENT_USER\Software\CommonToolRegTests";
+
         [Fact]
         public void ParseArgsRejectsNoModeNoVisualStudioNoInstallDirAndNoInstallInfo()
         {
@@ -45,7 +47,7 @@ namespace CommonToolReg.Tests
         [Fact]
         public void CreateValuePairReadsDwordsTheDefaultValueAndQuotes()
         {
-            string path = @"HKEY_CURRENT_USER\Software\CommonToolRegTests\" + Guid.NewGuid().ToString("N");
+            string path = TestKeys + @"\" + Guid.NewGuid().ToString("N");
             RegistryKey key = Registry.createKey(path);
             Registry.createValuePair(key, "\"Name\"", "\"a=b\"");
             Registry.createValuePair(key, "@", "\"default\"");
@@ -55,13 +57,13 @@ namespace CommonToolReg.Tests
             Assert.Equal(-1, key.GetValue("Count"));
             Assert.Equal(RegistryValueKind.DWord, key.GetValueKind("Count"));
             key.Close();
-            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(path.Substring(path.IndexOf('\\') + 1));
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\CommonToolRegTests");
         }
 
         [Fact]
         public void DeleteKeyRemovesEmptyKeysUpToOneThatHoldsValues()
         {
-            string path = @"HKEY_CURRENT_USER\Software\CommonToolRegTests\" + Guid.NewGuid().ToString("N");
+            string path = TestKeys + @"\" + Guid.NewGuid().ToString("N");
             RegistryKey key = Registry.createKey(path);
             key.SetValue("Keep", "1");
             Registry.createKey(path + @"\A\B").Close();
@@ -69,7 +71,7 @@ namespace CommonToolReg.Tests
             Assert.Null(Registry.openKey(path + @"\A"));
             Assert.Equal(new[] { "Keep" }, key.GetValueNames());
             key.Close();
-            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(path.Substring(path.IndexOf('\\') + 1));
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\CommonToolRegTests");
         }
 
         [Fact]
