@@ -155,13 +155,12 @@ namespace CommonToolsRegistryComponent
 
 				if(subStrings==null) return strMsg;
 
-				for(int i=0; i<subStrings.Length; i++)
+				for(int i=subStrings.Length-1; i>=0; i--)
 				{
 					string subString = subStrings[i];
 					int replacer = i+1;
-					// Placeholders are 1-based: subStrings[0] replaces "%1". With ten or more
-					// tokens, "%1" also matches the start of "%10", so the "%1" replacement runs
-					// first and breaks it.
+					// Placeholders are 1-based: subStrings[0] replaces "%1". The highest runs
+					// first, so "%1" no longer meets the start of "%10".
 					strMsg = strMsg.Replace("%"+replacer, subString);
 				}
 				return strMsg;

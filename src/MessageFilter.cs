@@ -24,6 +24,7 @@ namespace CommonToolsRegistryComponent
         /// </summary>
         private static int maxRetries = 30;  // 3 seconds
         private int retryCount = 0;
+        private uint lastTickCount = 0;
 
         // Thread call was rejected, so try again.
         uint IMessageFilter.RetryRejectedCall(IntPtr htaskCallee, 
@@ -33,10 +34,12 @@ namespace CommonToolsRegistryComponent
             if (dwRejectType == 2)
             // flag = SERVERCALL_RETRYLATER. 
             {
+                // The ticks count from the start of each call, so a count no greater than the last
+                // one means a new call, which gets its own thirty retries.
+                if (dwTickCount <= lastTickCount) retryCount = 0;
+                lastTickCount = dwTickCount;
                 if (retryCount < maxRetries)
                 {
-                    // The count is never reset, so the thirty retries are shared by every rejected
-                    // call on this filter.
                     retryCount++;
                     // Retry the thread call after 100 milliseconds.
                     return 100; 

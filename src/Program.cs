@@ -24,7 +24,8 @@ namespace CommonToolsRegistryComponent
         private static String locale = "en-US";
         private static String helpLibName = "English Help Library";
 
-        private static String commonToolRegFileVersion = null; //used only in cleanup actions
+        private static String commonToolRegFileVersion = (Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(),
+            typeof(System.Reflection.AssemblyFileVersionAttribute)) as System.Reflection.AssemblyFileVersionAttribute)?.Version ?? String.Empty;
         
         static StreamWriter log;
 
@@ -107,10 +108,9 @@ namespace CommonToolsRegistryComponent
                         loc = Path.Combine(loc, "vsnet2005");
                         Directory.CreateDirectory(loc);
 
-                        // One file per second of start time. "hh" is a 12-hour clock, so a morning
-                        // run and an evening run at the same clock time share a name, and
-                        // AppendText adds to the existing file.
-                        loc = Path.Combine(loc, "CommonToolReg_" + System.DateTime.Now.ToString("yyMMddhhmmss") + ".log");
+                        // One file per second of start time; runs in the same second append to
+                        // one file.
+                        loc = Path.Combine(loc, "CommonToolReg_" + System.DateTime.Now.ToString("yyMMddHHmmss") + ".log");
 
                         log = File.AppendText(loc);
                         
@@ -406,17 +406,16 @@ namespace CommonToolsRegistryComponent
                 else if (arg.ToLower().Equals(@"/quiet"))
                 {
                     loggingMode = LoggingMode.quiet;
-                    break;
+                    continue;
                 }
                 else if (arg.ToLower().Equals(@"/verbose"))
                 {
                     loggingMode = LoggingMode.verbose;
-                    break;
+                    continue;
                 }
             }
             
-            // Reached with NONE when no mode switch was found, or when /quiet or /verbose appeared
-            // before any mode switch and ended the scan.
+            // Reached with NONE when no mode switch was found.
             if (mode == ProgramMode.NONE)
             {
                 return VSIS_PGM_EC_INVALID_ARGUMENTS;
@@ -440,8 +439,6 @@ namespace CommonToolsRegistryComponent
                 writeLineLog("installing registry entries");
 
                 Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\IBM\CommonTools", "INSTALLDIR", installDir);
-                // commonToolRegFileVersion is only set when the log was opened in verbose mode and
-                // the assembly carries a file version attribute.
                 Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\IBM\CommonTools", "VERSION", commonToolRegFileVersion, RegistryValueKind.String);
 
                 String regFile = Resources.ResourceManager.GetString(resourceFile);
@@ -539,6 +536,9 @@ namespace CommonToolsRegistryComponent
                     }
                 }
             }
+
+            if (key != null)
+                key.Close();
 
             writeLineLog("finished creating registry entries for Visual Studio version " + VSVersion);
 
@@ -644,12 +644,21 @@ namespace CommonToolsRegistryComponent
                 }
             }
 
-            if (topKey != null)
+            try
             {
-                String keyToDelete = topKey.ToString();
-                topKey.Close();
-                writeLineLog("Deleting key " + keyToDelete);
-                Registry.deleteKey(keyToDelete);
+                if (topKey != null)
+                {
+                    String keyToDelete = topKey.ToString();
+                    topKey.Close();
+                    writeLineLog("Deleting key " + keyToDelete);
+                    Registry.deleteKey(keyToDelete);
+                }
+            }
+            catch (Exception ex)
+            {
+                writeLineLog(ex.Message);
+                Console.Error.WriteLine(ex.Message);
+                returnValue = true;
             }
 
             writeLineLog("finished removing registry entries for Visual Studio version " + VSVersion);
@@ -726,7 +735,7 @@ namespace CommonToolsRegistryComponent
                     String version = mapEntry.Attributes["Version"].Value.ToString();
                     String file = mapEntry.Attributes["value"].Value.ToString();
 
-                    returnValue = returnValue || !uninstallRegistryEntries(file);
+                    returnValue = !uninstallRegistryEntries(file) || returnValue;
                 }
 
                 //Special treatment for the VSAI 2008 extender dll which would not be able to remove itself.
@@ -861,7 +870,7 @@ namespace CommonToolsRegistryComponent
 						currentFileVersion = currentFileVersion.Substring(0, currentFileVersion.LastIndexOf('.'));//remove the BLD
                     writeLineLog("Provider file version is: " + providerFileVersion 
                                     + "executing Assembly Version is : " + currentFileVersion);
-					if (!providerFileVersion.Equals(currentFileVersion)) return false;
+					if (!String.Equals(providerFileVersion, currentFileVersion)) return false;
 				}
             }
             
@@ -878,8 +887,12 @@ namespace CommonToolsRegistryComponent
             int rc;
             try
             {
-                // The log opens before the arguments are parsed, so its state depends on the
-                // default logging mode, not on /quiet or /verbose.
+                // The log opens before the arguments are parsed, so /quiet is looked for first.
+                foreach (String arg in args)
+                {
+                    if (arg.ToLower().Equals(@"/quiet"))
+                        loggingMode = LoggingMode.quiet;
+                }
                 openLog();
 
                 rc = parseArgs(args);
@@ -925,7 +938,10 @@ namespace CommonToolsRegistryComponent
                             writeLineLog("10.0 data provider key is null.");
                             deleteINSTALLDIRRegKey();
                         }
-                       // This key is held open and is not closed here.
+                        else
+                        {
+                            dataProviderKey.Close();
+                        }
                        break;
                     case ProgramMode.REPAIR:
                         if (!detectAndInstallProviderEntries())
@@ -1042,7 +1058,9 @@ namespace CommonToolsRegistryComponent
             Registry.deleteValuePair(commonToolKey, "VERSION");
 
             // if the HKLM\SOFTWARE\IBM\CommonTools key is empty, delete it too
-            if (commonToolKey.SubKeyCount == 0 && commonToolKey.ValueCount == 0)
+            bool isEmpty = commonToolKey.SubKeyCount == 0 && commonToolKey.ValueCount == 0;
+            commonToolKey.Close();
+            if (isEmpty)
             {
                 writeLineLog(@"deleting key HKEY_LOCAL_MACHINE\SOFTWARE\IBM\CommonTools");
                 Registry.deleteKey(@"HKEY_LOCAL_MACHINE\SOFTWARE\IBM\CommonTools");
@@ -1189,20 +1207,21 @@ namespace CommonToolsRegistryComponent
             try
             {
                 ProcessStartInfo startInfo = new ProcessStartInfo(fileName, cmd);
-                Process process = new Process();
-            
-                startInfo.CreateNoWindow = true;
-                startInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                process.StartInfo = startInfo;
-                process.Start();
+                using (Process process = new Process())
+                {
+                    startInfo.CreateNoWindow = true;
+                    startInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    process.StartInfo = startInfo;
+                    process.Start();
 
-                // The wait is capped at 300000 ms, which is five minutes. If the process is still
-                // running then, reading ExitCode throws InvalidOperationException. The catch below
-                // logs it, and the method returns -1.
-                process.WaitForExit(300000);
-            
-                exitCode = process.ExitCode;
-                writeLineLog(" exitCode for cmd " + cmd + " is " + exitCode);
+                    // The wait is capped at 300000 ms, which is five minutes. If the process is
+                    // still running then, reading ExitCode throws InvalidOperationException. The
+                    // catch below logs it, and the method returns -1.
+                    process.WaitForExit(300000);
+
+                    exitCode = process.ExitCode;
+                    writeLineLog(" exitCode for cmd " + cmd + " is " + exitCode);
+                }
             }
             catch (Exception e)
             {

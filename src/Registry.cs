@@ -119,7 +119,7 @@ namespace CommonToolsRegistryComponent
 				if (parentKeys[i-1] == null)
 				{
 					// A missing step along the path means there is nothing to delete.
-					return;
+					break;
 				}
 				
 				parentKeys[i] = parentKeys[i-1].OpenSubKey(keys[i], true);
@@ -128,14 +128,20 @@ namespace CommonToolsRegistryComponent
 			for (i = keys.Length-1; i > 0; i--) 
 			{
 				if (parentKeys[i] == null)
-					return;		
+					break;		
 				//check if any subkeys or values exist						
 				if (parentKeys[i].SubKeyCount > 0 || parentKeys[i].ValueCount > 0)
-					return;
+					break;
 				// The handle is closed before the key is deleted through its parent.
 				parentKeys[i].Close();	
 				parentKeys[i-1].DeleteSubKey(keys[i]);				
 			}			
+			// Close the handles still open: the key where the walk stopped and its parents.
+			for (; i > 0; i--)
+			{
+				if (parentKeys[i] != null)
+					parentKeys[i].Close();
+			}
 		}
 		
 		/// <summary>

@@ -43,6 +43,11 @@ namespace CommonToolReg.Tests
             Assert.Equal(@"C:\VS9\Common7\IDE", host.Get(AddIn, "VSInstallDir"));
             Assert.True(host.Exists(AddIn + @"\SupportedObjects"));
             Assert.Equal("IBM.Data.DB2", host.Get(DB2Entries, "InvariantName"));
+
+            var quiet = WithVS9();
+            Assert.Equal(1, quiet.Run("/quiet", "/commontoolinstall", "-Dinstalldir=" + quiet.InstallDir));
+            Assert.Equal("9.7.4.4", quiet.Get(CommonTools, "VERSION"));
+            Assert.False(Directory.Exists(Path.Combine(quiet.AppData, "IBM")));
         }
 
         [Fact]

@@ -66,22 +66,25 @@ namespace CommonToolReg.Tests
             string path = TestKeys + @"\" + Guid.NewGuid().ToString("N");
             RegistryKey key = Registry.createKey(path);
             key.SetValue("Keep", "1");
+            key.Close();
             Registry.createKey(path + @"\A\B").Close();
             Registry.deleteKey(path + @"\A\B");
             Assert.Null(Registry.openKey(path + @"\A"));
+            key = Registry.openKey(path);
             Assert.Equal(new[] { "Keep" }, key.GetValueNames());
             key.Close();
             Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\CommonToolRegTests");
         }
 
         [Fact]
-        public void MessageFilterRetriesBusyCallsThirtyTimesInAll()
+        public void MessageFilterRetriesEachBusyCallThirtyTimes()
         {
             IMessageFilter filter = new MessageFilter();
             Assert.Equal(uint.MaxValue, filter.RetryRejectedCall(IntPtr.Zero, 0, 1));
-            for (int i = 0; i < 30; i++)
-                Assert.Equal(100u, filter.RetryRejectedCall(IntPtr.Zero, 0, 2));
-            Assert.Equal(uint.MaxValue, filter.RetryRejectedCall(IntPtr.Zero, 0, 2));
+            for (uint ticks = 0; ticks < 3000; ticks += 100)
+                Assert.Equal(100u, filter.RetryRejectedCall(IntPtr.Zero, ticks, 2));
+            Assert.Equal(uint.MaxValue, filter.RetryRejectedCall(IntPtr.Zero, 3000, 2));
+            Assert.Equal(100u, filter.RetryRejectedCall(IntPtr.Zero, 5, 2));
         }
     }
 }
