@@ -16,9 +16,6 @@ namespace CommonToolsRegistryComponent
         /// match the installed provider assembly.
         /// </summary>
         internal const String DB2_ASSEMBLY_VERSION40 = "9.7.4.4";
-        /// <summary>
-        /// Register and Unregister use the literal "Data" rather than this constant.
-        /// </summary>
         internal const String DB2_TOOLTAB_NAME = "Data";
         public DB2Constants()
         {

@@ -304,7 +304,7 @@ namespace CommonToolsRegistryComponent
                 {
                     // Item throws ArgumentException when the tab is missing, so a new tab is added
                     // instead.
-                    toolTab = tabs.Item("Data");
+                    toolTab = tabs.Item(DB2Constants.DB2_TOOLTAB_NAME);
                     Program.writeLineLog("found data tab");
                     ResetToolBoxTab(toolTab);
                     Program.writeLineLog("Reset data tab");
@@ -312,7 +312,7 @@ namespace CommonToolsRegistryComponent
                 catch (System.ArgumentException)
                 {
                     // A newly added tab has no items to mark, so every component is added.
-                    toolTab = tabs.Add("Data");
+                    toolTab = tabs.Add(DB2Constants.DB2_TOOLTAB_NAME);
                     Program.writeLineLog("Added data tab");
                 }
 
@@ -369,7 +369,7 @@ namespace CommonToolsRegistryComponent
                 {
                     // A missing tab throws ArgumentException, and that is treated as nothing to
                     // remove.
-                    toolTab = tabs.Item("Data");
+                    toolTab = tabs.Item(DB2Constants.DB2_TOOLTAB_NAME);
                     DeleteToolBoxTab(toolTab);
                     Program.writeLineLog("Deleted toolbox tab");
                 }
