@@ -52,16 +52,16 @@ namespace CommonToolsRegistryComponent
                 else
                     Program.writeLineLog("CoRegisterMessageFilter failed: 0x" + hr.ToString("x"));
                                 
-                Type enterPriseType = Type.GetTypeFromProgID(DTEProgID);
+                Type dteType = Type.GetTypeFromProgID(DTEProgID);
 
-                if (enterPriseType == null) {
+                if (dteType == null) {
                     return false;
                 }
 
                 /**
 				 * Create a DTE object
 				 ***/
-                _dte = Activator.CreateInstance(enterPriseType, true) as _DTE;
+                _dte = Activator.CreateInstance(dteType, true) as _DTE;
 
                 // The ProgID names a COM class that is expected to expose _DTE; any other object
                 // is treated as a failure.
@@ -82,12 +82,12 @@ namespace CommonToolsRegistryComponent
 
                 //retrieve a template in the project directory, try to get a c# template first,
                 //falling back to vb if that's not available
-                string sDTDfile = "";
+                string templateFile = "";
                 try
                 {
                     //the below line will fail if the c# project template isn't registered, so
                     //if this fails fall back to the Visual Basic template
-                    sDTDfile = solution.GetProjectTemplate("WindowsControlLibrary.zip", "CSharp");
+                    templateFile = solution.GetProjectTemplate("WindowsControlLibrary.zip", "CSharp");
                     Program.writeLineLog("Found C# template");
                 }
                 catch (FileNotFoundException) //catch exception that template isn't found and use visual basic template
@@ -96,14 +96,14 @@ namespace CommonToolsRegistryComponent
                 }
                 // An empty result, and not only an exception, also falls through to the Visual
                 // Basic template.
-                if (sDTDfile.Length == 0)
+                if (templateFile.Length == 0)
                 {
                     try
                     {
                         //the below line will fail if the vb project template isn't registered, so
                         //if this fails do nothing as we've looped through the available project
                         //templates
-                        sDTDfile = solution.GetProjectTemplate("WindowsControl.zip", "VisualBasic");
+                        templateFile = solution.GetProjectTemplate("WindowsControl.zip", "VisualBasic");
                         Program.writeLineLog("Found VB template");
                     }
                     catch (FileNotFoundException)
@@ -124,7 +124,7 @@ namespace CommonToolsRegistryComponent
                 String tempName = "ToolboxTempProject";
 
                 // The toolbox is reached through a project that is opened in the solution.
-                solution.AddFromTemplate(sDTDfile, pathToTempProject, tempName, true);
+                solution.AddFromTemplate(templateFile, pathToTempProject, tempName, true);
                 Program.writeLineLog("Created temp project");
 
                 Project temporaryProject = solution.Projects.Item(1);
@@ -320,7 +320,7 @@ namespace CommonToolsRegistryComponent
                 Program.writeLineLog("Activated tool tab");
 
                 int numComps = _comps.Length;
-                string retIndex = string.Empty;
+                string assemblyQualifiedName = string.Empty;
 
                 Program.writeLineLog("Before: toolbox contains: ");
                 foreach (ToolBoxItem item in toolTab.ToolBoxItems)
@@ -331,10 +331,10 @@ namespace CommonToolsRegistryComponent
                 {
                     if (!_comps[i]._toolboxItem)
                     {
-                        retIndex = string.Format("{0}, {1}", _comps[i]._className, _comps[i]._assemblyName);
-                        Program.writeLineLog("Adding toolbox item " + _comps[i]._name + " with " + retIndex);
+                        assemblyQualifiedName = string.Format("{0}, {1}", _comps[i]._className, _comps[i]._assemblyName);
+                        Program.writeLineLog("Adding toolbox item " + _comps[i]._name + " with " + assemblyQualifiedName);
                         toolTab.ToolBoxItems.Add(_comps[i]._name,
-                                                                     retIndex, vsToolBoxItemFormat.vsToolBoxItemFormatDotNETComponent);
+                                                                     assemblyQualifiedName, vsToolBoxItemFormat.vsToolBoxItemFormatDotNETComponent);
                     }
                 }
 

@@ -31,7 +31,7 @@ namespace DbProvidersEnum.Name
 			}
 
 			string fileVersion = null;
-			string aseembly = null;
+			string assemblyName = null;
 			DataRow TheRow;
 			
 			// The provider name is fixed here, and the InvariantName parameter is not used. Find
@@ -48,13 +48,13 @@ namespace DbProvidersEnum.Name
 					// Culture=..., PublicKeyToken=..." for Assembly.Load.
 					String[] args = AssemblyQualifiedNameString.Split(new char[] { ',' }, 2);
 					if (args.Length > 1)
-						aseembly = args[1].Trim();
+						assemblyName = args[1].Trim();
 					
-					if((aseembly!=null)&&(aseembly!=""))
+					if((assemblyName!=null)&&(assemblyName!=""))
 					{
 						// This loads the provider assembly into the current AppDomain, and a load
 						// failure throws to the caller.
-						Assembly a = System.Reflection.Assembly.Load(aseembly);
+						Assembly a = System.Reflection.Assembly.Load(assemblyName);
 						object[] attrs = a.GetCustomAttributes(typeof(AssemblyFileVersionAttribute), false);
 						if (attrs != null) 
 						{
