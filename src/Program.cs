@@ -66,8 +66,7 @@ namespace CommonToolsRegistryComponent
         /// </summary>
         public static String getAppDataLocation()
         {
-            String loc = null;
-            loc = System.Environment.GetEnvironmentVariable("APPDATA");
+            String loc = System.Environment.GetEnvironmentVariable("APPDATA");
 
             if ((loc == null) || (loc.Length == 0))
             {
@@ -304,7 +303,7 @@ namespace CommonToolsRegistryComponent
                             String[] parts = arg2.Split(new String[] {"-D", "="},
                                                        StringSplitOptions.RemoveEmptyEntries);
                             if (parts.Length > 0
-                                && parts[0].ToString().ToLower().Equals("installdir"))
+                                && parts[0].ToLower().Equals("installdir"))
                             {
                                 installDir = parts.Length > 1 ? parts[1].Trim() : string.Empty;
                                 installDirURL = "file://" + installDir.Replace('\\', '/');
@@ -387,7 +386,7 @@ namespace CommonToolsRegistryComponent
                             String[] parts = arg2.Split(new String[] {"-D", "="},
                                                        StringSplitOptions.RemoveEmptyEntries);
                             if (parts.Length > 0
-                                && parts[0].ToString().ToLower().Equals("installdir"))
+                                && parts[0].ToLower().Equals("installdir"))
                             {
                                 installDir = parts.Length > 1 ? parts[1].Trim() : string.Empty;
                                 installDirURL = "file://" + installDir.Replace('\\', '/');
@@ -685,9 +684,9 @@ namespace CommonToolsRegistryComponent
                 DbProvidersEnum.Name.DbProvidersEnum dbProviderChecker = new DbProvidersEnum.Name.DbProvidersEnum();
                 foreach (XmlNode mapEntry in mapEntries)
                 {
-                    String provInvName = mapEntry.Attributes["InvariantName"].Value.ToString();
-                    String version = mapEntry.Attributes["Version"].Value.ToString();
-                    String file = mapEntry.Attributes["value"].Value.ToString();
+                    String provInvName = mapEntry.Attributes["InvariantName"].Value;
+                    String version = mapEntry.Attributes["Version"].Value;
+                    String file = mapEntry.Attributes["value"].Value;
 
 					//CommonTools provider will be done in installRegistryEntries --no need to try installing it again here
                     if (!provInvName.Equals("CommonTools") && dbProviderChecker.CheckProvider(provInvName, version))
@@ -731,9 +730,9 @@ namespace CommonToolsRegistryComponent
                 DbProvidersEnum.Name.DbProvidersEnum dbProviderChecker = new DbProvidersEnum.Name.DbProvidersEnum();
                 foreach (XmlNode mapEntry in mapEntries)
                 {
-                    String provInvName = mapEntry.Attributes["InvariantName"].Value.ToString();
-                    String version = mapEntry.Attributes["Version"].Value.ToString();
-                    String file = mapEntry.Attributes["value"].Value.ToString();
+                    String provInvName = mapEntry.Attributes["InvariantName"].Value;
+                    String version = mapEntry.Attributes["Version"].Value;
+                    String file = mapEntry.Attributes["value"].Value;
 
                     returnValue = !uninstallRegistryEntries(file) || returnValue;
                 }
@@ -828,9 +827,9 @@ namespace CommonToolsRegistryComponent
             DbProvidersEnum.Name.DbProvidersEnum dbProviderChecker = new DbProvidersEnum.Name.DbProvidersEnum();
             foreach (XmlNode mapEntry in mapEntries)
             {
-                String provInvName = mapEntry.Attributes["InvariantName"].Value.ToString();
-                String version = mapEntry.Attributes["Version"].Value.ToString();
-                String file = mapEntry.Attributes["value"].Value.ToString();
+                String provInvName = mapEntry.Attributes["InvariantName"].Value;
+                String version = mapEntry.Attributes["Version"].Value;
+                String file = mapEntry.Attributes["value"].Value;
 
                 if (!provInvName.Equals("CommonTools"))
                 {
@@ -992,17 +991,13 @@ namespace CommonToolsRegistryComponent
                     // Reports problems only through a message box and the log. This mode always
                     // ends with VSIS_PGM_OK.
                     case ProgramMode.CHECKPROVIDER_ERROR:
-                        String[] param = { "" };
                         if (isProviderInstalled())
                         {
                             if (!isVersionCompatible())
                             {
                                 // Arguments for the localized message's placeholders, in the order
                                 // that string expects.
-                                String[] args1 = {"2.0", "2005,2008"};
-                                param = args1;
-                                
-                                MessageBox.Show(CNLS.loadString("VSAI_PROVIDER_DIFF_LEVEL",param),
+                                MessageBox.Show(CNLS.loadString("VSAI_PROVIDER_DIFF_LEVEL", new String[] {"2.0", "2005,2008"}),
                                                     "IBM Database Add-Ins for Visual Studio",
                                                     MessageBoxButtons.OK,
                                                     MessageBoxIcon.Warning);
@@ -1011,10 +1006,7 @@ namespace CommonToolsRegistryComponent
                         }
                         else
                         {
-                            String[] args2 = {"2005,2008", "2.0"};
-                            param = args2;
-
-                            MessageBox.Show(CNLS.loadString("VSAI_INSTALL_NO_PROVIDER_GEN",param),
+                            MessageBox.Show(CNLS.loadString("VSAI_INSTALL_NO_PROVIDER_GEN", new String[] {"2005,2008", "2.0"}),
                                                 "IBM Database Add-Ins for Visual Studio",
                                                 MessageBoxButtons.OK,
                                                 MessageBoxIcon.Warning);
@@ -1288,10 +1280,9 @@ namespace CommonToolsRegistryComponent
                         // All Chinese LCIDs end in "04", so the full LCID is needed to choose
                         // between the traditional and simplified libraries.
                         case "04" :
-                            int LCIDint_chn = System.Globalization.CultureInfo.CurrentCulture.LCID;
                             // "X4" pads to four uppercase digits, so 0x0c04 becomes "0C04". This
                             // matches the literals compared in getLocaleForChineseLang.
-                            LCIDHex = LCIDint_chn.ToString("X4");
+                            LCIDHex = LCIDint.ToString("X4");
                             installedLCIDHex = System.Globalization.CultureInfo.InstalledUICulture.LCID.ToString("X4");
                             writeLog("installedLCID Chinese " + installedLCIDHex + " ");
                             writeLog("LCID Chinese " + LCIDHex + " ");

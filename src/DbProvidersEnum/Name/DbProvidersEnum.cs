@@ -103,7 +103,7 @@ namespace DbProvidersEnum.Name
 		{
 			foreach (System.Data.DataColumn TheColumn in dt.Columns)
 			{
-				string TheColumnName = TheColumn.ColumnName.ToString();
+				string TheColumnName = TheColumn.ColumnName;
 				if (TheColumnName=="InvariantName")
 				{
 					string InvariantNameInTable = TheRow[TheColumn].ToString();
@@ -122,7 +122,7 @@ namespace DbProvidersEnum.Name
 		{
 			foreach (System.Data.DataColumn TheColumn in dt.Columns)
 			{
-				string TheColumnName = TheColumn.ColumnName.ToString();
+				string TheColumnName = TheColumn.ColumnName;
 				if (TheColumnName=="AssemblyQualifiedName")
 				{
 					string AssemblyQualifiedNameInTable = TheRow[TheColumn].ToString();
